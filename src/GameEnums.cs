@@ -34,6 +34,7 @@ namespace EldaVel
         Paused,
         Dead,
         Completed,
-        Secret
+        Secret,
+        Loading
     }
 }

@@ -12,7 +12,7 @@ namespace EldaVel
     [DefaultExecutionOrder(0)]
     public sealed class GameSession : MonoBehaviour
     {
-        public enum AttemptState { Menu, Ready, Running, Paused, Dead, Completed, Secret }
+        public enum AttemptState { Menu, Ready, Running, Paused, Dead, Completed, Secret, Loading }
 
         /// <summary>
         /// Order sets the campaign index used by unlock rules: four per world, indices 16-19 for
@@ -153,7 +153,7 @@ namespace EldaVel
             if (!gameManager.TryFinish(secret)) return;
             Effects.Burst(Player.Position, 35, false);
             // NewRecord is set by TryFinish, so it is read after that call.
-            Audio.PlayCue(secret ? GameSound.Secret : NewRecord ? GameSound.NewRecord : GameSound.Finish);
+            Audio.PlayCue(secret ? GameSound.Secret : NewRecord ? GameSound.PersonalBest : GameSound.Finish);
             Menu.Finish(secret);
         }
 

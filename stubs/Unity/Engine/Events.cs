@@ -1,0 +1,26 @@
+// Stand-in for UnityEngine.Events (UnityAction, UnityEvent, UnityEvent<T>): not the real Unity engine.
+using System;
+using System.Collections.Generic;
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    [Serializable]
+    public class UnityEvent
+    {
+        [NonSerialized] List<UnityAction> calls = new();
+        public void AddListener(UnityAction call) => (calls ??= new()).Add(call);
+        public void RemoveListener(UnityAction call) => calls?.Remove(call);
+        public void RemoveAllListeners() => calls?.Clear();
+        public void Invoke() { if (calls != null) foreach (var c in calls.ToArray()) c(); }
+    }
+    [Serializable]
+    public class UnityEvent<T0>
+    {
+        [NonSerialized] List<UnityAction<T0>> calls = new();
+        public void AddListener(UnityAction<T0> call) => (calls ??= new()).Add(call);
+        public void RemoveListener(UnityAction<T0> call) => calls?.Remove(call);
+        public void RemoveAllListeners() => calls?.Clear();
+        public void Invoke(T0 arg0) { if (calls != null) foreach (var c in calls.ToArray()) c(arg0); }
+    }
+}
