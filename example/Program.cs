@@ -23,6 +23,7 @@ namespace EldaVel.Example
             Host.PersistentDataPath = saveDir;
             Scenes.RegisterAll();
             Host.LoadScene("MainMenu");
+            Host.Frame();
         }
 
         /// <summary>Runs one typed command and returns what it prints.</summary>

@@ -75,7 +75,7 @@ namespace EldaVel.Example
             switch (control)
             {
                 case Toggle toggle: return (toggle.isOn ? "[x] " : "[ ] ") + name + rest;
-                case Slider slider: return control.gameObject.name + " = " + slider.value.ToString("0.###", Invariant) + rest;
+                case Slider slider: return control.gameObject.name + " = " + slider.value.ToString("0.###", Invariant) + (labels.Count > 0 ? "  [" + string.Join(" | ", labels) + "]" : "");
                 case TMP_Dropdown dropdown:
                     string shown = dropdown.value >= 0 && dropdown.value < dropdown.options.Count ? dropdown.options[dropdown.value].text : "";
                     return control.gameObject.name + ": " + shown + (dropdown.IsExpanded ? " (open)" : "");

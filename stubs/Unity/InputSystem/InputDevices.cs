@@ -19,7 +19,6 @@ namespace UnityEngine.InputSystem
         public int deviceId { get; internal set; }
         public InputDeviceDescription description { get; internal set; }
         public ReadOnlyArray<InputControl> allControls => new(flat);
-        public bool added => InputSystem.devs.Contains(this);
         public override object ReadValueAsObject() => null;
         public virtual void MakeCurrent() { }
         internal virtual void Removed() { }

@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using UnityEngine.InputSystem.Controls;
 
@@ -36,20 +38,22 @@ namespace UnityEngine.InputSystem
         {
             var list = new JsonArray();
             foreach (var a in actions) foreach (var b in a.bs) if (b.hasOverrides)
-                list.Add(new JsonObject { ["action"] = a.ToString(), ["id"] = b.id.ToString(), ["path"] = b.overridePath, ["interactions"] = b.overrideInteractions, ["processors"] = b.overrideProcessors });
-            return new JsonObject { ["bindings"] = list }.ToJsonString();
+                list.Add(new JsonObject { ["action"] = a.ToString(), ["id"] = b.id.ToString(), ["path"] = b.overridePath, ["interactions"] = b.overrideInteractions ?? "", ["processors"] = b.overrideProcessors ?? "" });
+            return new JsonObject { ["bindings"] = list }.ToJsonString(new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
         }
         // Overrides are matched to bindings by binding id; bad JSON throws before anything changes.
         public static void LoadBindingOverridesFromJson(this IInputActionCollection2 actions, string json, bool removeExisting = true)
         {
             var entries = (JsonNode.Parse(json) ?? throw new ArgumentException("Binding overrides JSON is empty", nameof(json)))["bindings"]?.AsArray()
-                .Select(e => (id: Guid.TryParse((string)e["id"], out var g) ? g : Guid.Empty, path: (string)e["path"], interactions: (string)e["interactions"], processors: (string)e["processors"])).ToList();
+                .Select(e => (id: Guid.TryParse((string)e["id"], out var g) ? g : Guid.Empty, path: (string)e["path"], interactions: Blank((string)e["interactions"]), processors: Blank((string)e["processors"]))).ToList();
             if (removeExisting) actions.RemoveAllBindingOverrides();
             foreach (var e in entries ?? new())
                 foreach (var a in actions)
                     for (int i = 0; i < a.bs.Count; i++)
                         if (a.bs[i].id == e.id) a.bs[i] = a.bs[i] with { overridePath = e.path, overrideInteractions = e.interactions, overrideProcessors = e.processors };
         }
+
+        static string Blank(string s) => string.IsNullOrEmpty(s) ? null : s;
 
         public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex = -1)
         {
@@ -108,7 +112,7 @@ namespace UnityEngine.InputSystem
             };
             internal void Step(int update)
             {
-                if (update <= startedAt) return;
+                if (update <= startedAt || completed || canceled || !InputSystem.rebinds.Contains(this)) return;
                 var risen = InputSystem.devs.SelectMany(d => d.flat).Where(c => c.rise == update).ToList();
                 if (cancelPath != null && risen.Any(c => InputSystem.Matches(cancelPath, c, false))) { Cancel(); return; }
                 var pick = risen.Where(c => !excluded.Any(p => InputSystem.Matches(p, c, true)) && (required.Count == 0 || required.Any(p => InputSystem.Matches(p, c, true))) && Fits(c))

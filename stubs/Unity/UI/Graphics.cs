@@ -1,5 +1,4 @@
 // Stand-in for Unity's uGUI graphics, canvas and scrolling (UnityEngine.UI, Canvas, RectTransformUtility), not the real one: values only, no drawing or layout.
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
