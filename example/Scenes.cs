@@ -17,7 +17,7 @@ namespace EldaVel.Example
     /// <summary>The game's scenes, built in code the way Unity would load them from their scene files.</summary>
     public static class Scenes
     {
-        public const int Length = 30;
+        public const int LevelLength = 30;
         static string inputJson;
         static InputActionAsset inputAsset;
         static Sprite pixel;
@@ -107,11 +107,11 @@ namespace EldaVel.Example
         public static void Layout(Transform root, bool pit, bool metal = false)
         {
             if (pit) { Block("Floor", root, 6, new Vector2(3.5f, -1), new Vector2(11, 2)); Block("Floor", root, 6, new Vector2(21.5f, -1), new Vector2(21, 2)); }
-            else Block("Floor", root, 6, new Vector2(Length / 2f, -1), new Vector2(Length + 4, 2));
+            else Block("Floor", root, 6, new Vector2(LevelLength / 2f, -1), new Vector2(LevelLength + 4, 2));
             Block("Left Wall", root, 6, new Vector2(-.5f, 9), new Vector2(1, 20));
-            Block("Right Wall", root, 6, new Vector2(Length + .5f, 9), new Vector2(1, 20));
+            Block("Right Wall", root, 6, new Vector2(LevelLength + .5f, 9), new Vector2(1, 20));
             OneWay(Block("One-Way Platform", root, 7, new Vector2(19.5f, 1.875f), new Vector2(3, .25f)));
-            Exit(root, new Vector2(Length - 2, 1), new Vector2(1, 2), false);
+            Exit(root, new Vector2(LevelLength - 2, 1), new Vector2(1, 2), false);
             Tiles(root, pit, metal);
         }
 
@@ -122,7 +122,7 @@ namespace EldaVel.Example
             TileBase tile;
             if (metal) { var m = ScriptableObject.CreateInstance<SP1MetalTile>(); m.surfaceSprite = NamedSprite("metal surface"); m.interiorSprite = NamedSprite("metal interior"); tile = m; }
             else { var t = ScriptableObject.CreateInstance<TerrainTile>(); for (int i = 0; i < 16; i++) t.edges[i] = NamedSprite("World01_" + (i + 1).ToString("00")); tile = t; }
-            for (int x = -2; x < Length + 2; x++)
+            for (int x = -2; x < LevelLength + 2; x++)
                 for (int y = -2; y < 0; y++)
                     if (!pit || x < 9 || x > 10) map.SetTile(new Vector3Int(x, y, 0), tile);
         }
@@ -204,6 +204,8 @@ namespace EldaVel.Example
         {
             var cannon = Put<ProjectileEmitter>("Cannon", root, new Vector2(x, .4f), new Vector2(.8f, .8f));
             cannon.direction = Vector2.left; cannon.fireInterval = 1.8f; cannon.startDelay = .3f; cannon.projectileSpeed = 7; cannon.projectileLifetime = 3;
+            cannon.facingSprite = cannon.GetComponent<SpriteRenderer>();
+            cannon.barrelVisual = new GameObject("Barrel", typeof(SpriteRenderer)).transform; cannon.barrelVisual.SetParent(cannon.transform, false); cannon.barrelVisual.localPosition = new Vector3(-.5f, 0, 0);
             cannon.firePoint = new GameObject("Fire Point").transform; cannon.firePoint.SetParent(cannon.transform, false); cannon.firePoint.localPosition = new Vector3(-.5f, 5.5f, 0);
             var shot = Block("Projectile", Prefabs(), 11, new Vector2(-1000, -1000), new Vector2(.4f, .4f), true);
             shot.gameObject.AddComponent<Projectile>().artworkDirection = Vector2.left;
@@ -310,7 +312,7 @@ namespace EldaVel.Example
             motor.frames = Frames("player", 6);
             o.AddComponent<SpriteVisualPose>();
             o.AddComponent<PlayerSquashStretch>();
-            o.AddComponent<PlayerDeathPresentation>();
+            o.AddComponent<PlayerDeathPresentation>().deathAnimator = Host.AnimatorController("death");
             o.AddComponent<PlayerAnimation>();
             var trail = new GameObject("Trail", typeof(TrailRenderer)); trail.transform.SetParent(o.transform, false); trail.AddComponent<GameplayTrail>();
             return motor;

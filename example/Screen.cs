@@ -71,6 +71,8 @@ namespace EldaVel.Example
         {
             var labels = control.GetComponentsInChildren<TMP_Text>().Select(t => Plain(t.text)).Where(t => t != "").ToList();
             string name = labels.Count > 0 ? labels[0] : control.gameObject.name;
+            var cell = control.GetComponent<BindingCell>();
+            if (cell) return cell.actionName + " " + cell.bindingIndex + ": " + (cell.icon.enabled && cell.icon.sprite ? "icon " + cell.icon.sprite.name : name);
             string rest = labels.Count > 1 ? "  [" + string.Join(" | ", labels.Skip(1)) + "]" : "";
             switch (control)
             {
