@@ -57,7 +57,7 @@ namespace UnityEngine
         public static RuntimeAnimatorController AnimatorController(params string[] states) => new() { states = states.ToList() };
         public static AudioClip BlankClip(string name, float length = 1f) => new() { name = name, len = length };
         public static Sprite BlankSprite(string name, float pixelsPerUnit = 16f) => new() { name = name, rect = new Rect(0, 0, 16, 16), pivot = new Vector2(8, 8), ppu = pixelsPerUnit };
-        public static IReadOnlyList<AudioClip> PlayedClips(AudioSource source) => source.played;
+        public static IReadOnlyList<(AudioClip clip, float volume)> PlayedClips(AudioSource source) => source.played;
 
         static void Initializers(params RuntimeInitializeLoadType[] kinds)
         {

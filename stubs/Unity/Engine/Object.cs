@@ -230,7 +230,7 @@ namespace UnityEngine
         }
         internal static void Fixed() => Pass(m => m.FixedUpdate);
         internal static void Update() => Pass(m => m.Update);
-        internal static void Late() => Pass(m => m.LateUpdate);
+        internal static void Late() { Pass(m => m.LateUpdate); foreach (var trail in Object.FindObjectsByType<TrailRenderer>(FindObjectsSortMode.None)) trail.Sample(); }
 
         internal static void Destroy(Object obj, float t)
         {

@@ -44,10 +44,10 @@ namespace UnityEngine
     {
         readonly List<(Vector3 p, double t)> points = new(); bool emit = true;
         public float time { get; set; } = 5f; public float widthMultiplier { get; set; } = 1f; public float minVertexDistance { get; set; } = 0.1f;
-        public bool emitting { get => emit; set { if (value && !emit) Sample(); emit = value; } }
+        public bool emitting { get => emit; set { emit = value; Sample(); } }
         public int positionCount { get { Sample(); return points.Count; } }
         public void Clear() => points.Clear();
-        void Sample()
+        internal void Sample()
         {
             points.RemoveAll(p => Time.now - p.t > time);
             if (!emit || !enabled || !gameObject.activeInHierarchy) return;
