@@ -380,9 +380,12 @@ public sealed class JobTests
         Assert.Contains("  Default controls restored for this device.", screen);
         Assert.Contains("   Jump 0: J\n   Jump 1: icon ps buttonSouth", screen);   // the keyboard keeps its change
         Assert.DoesNotContain("buttonNorth", g.Saved.preferences.bindings);
+        Assert.Contains(" > Peek 2: I", g.Run("tap enter; wait 3; tap i; wait 3"));                 // CAMERA LOOK UP
 
         g.Restart();
-        Assert.Contains("   Jump 0: J\n", g.Run(controls));
+        screen = g.Run(controls);
+        Assert.Contains("   Jump 0: J\n", screen);
+        Assert.Contains("   Peek 2: I\n", screen);
         g.Restart();
         g.Run(JobTestHost.PlayFirstLevel + "; tap space; wait 10");
         Assert.Equal(GameSession.AttemptState.Ready, JobTestHost.Session.State);   // Space no longer jumps
