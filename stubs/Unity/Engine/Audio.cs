@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         internal readonly List<(AudioClip clip, float volume)> played = new(); bool playing; double started;
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f; public float pitch { get; set; } = 1f; public bool loop { get; set; }
+        public float volume { get; set; } = 1f; public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true; public float spatialBlend { get; set; } public int priority { get; set; } = 128;
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying => playing && clip && (loop || Time.unscaledNow - started < clip.length);

@@ -31,8 +31,5 @@ namespace UnityEngine.Rendering.Universal
     {
         public enum GridSnapping { None, PixelSnapping, UpscaleRenderTexture }
         public GridSnapping gridSnapping { get; set; }
-        public int assetsPPU { get; set; } = 100;
-        public int refResolutionX { get; set; } = 320;
-        public int refResolutionY { get; set; } = 180;
     }
 }

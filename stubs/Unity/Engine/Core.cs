@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float deltaTime => inFixed ? fixedDeltaTime : dt;
         public static float unscaledDeltaTime => udt;
         public static float unscaledTime => (float)unscaledNow;
-        public static float fixedTime => (float)fixedNow;
         public static double fixedTimeAsDouble => fixedNow;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
@@ -28,7 +27,6 @@ namespace UnityEngine
     public static class Debug
     {
         static void W(string kind, object m) => Console.Error.WriteLine(kind + m);
-        public static void Log(object message) => W("", message);
         public static void LogWarning(object message, Object context = null) => W("Warning: ", message);
         public static void LogError(object message) => W("Error: ", message);
         public static void LogException(Exception exception) => W("Exception: ", exception);
@@ -128,9 +126,8 @@ namespace UnityEngine
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } public int order { get; set; } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
     public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }

@@ -15,7 +15,6 @@ namespace UnityEngine
         internal static Action InputUpdate, InputReset;
 
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
-        public static void RegisterResource(string path, Object asset) => resources[path] = asset;
         public static bool QuitRequested => quit;
         public static string CurrentScene => current;
         public static string PersistentDataPath { get => Application.persistent; set => Application.persistent = value; }

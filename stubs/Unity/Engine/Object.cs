@@ -16,7 +16,6 @@ namespace UnityEngine
         internal int id = ++nextId; internal bool destroyed; string objName;
         public Object() { live.Add(this); }
         public string name { get => this is Component c && c.go is not null ? c.go.name : objName ?? ""; set { if (this is Component c && c.go is not null) c.go.name = value; else objName = value; } }
-        public int GetInstanceID() => id;
         internal static bool Alive(Object o) => o is not null && !o.destroyed;
         public static implicit operator bool(Object o) => Alive(o);
         public static bool operator ==(Object a, Object b) { bool la = Alive(a), lb = Alive(b); return !la && !lb || la && lb && ReferenceEquals(a, b); }

@@ -40,11 +40,9 @@ namespace UnityEngine
     }
 
     public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
     public sealed class Rigidbody2D : Component
     {
         public RigidbodyInterpolation2D interpolation { get; set; }
-        public RigidbodyType2D bodyType { get; set; }
     }
 
     public abstract class Collider2D : Behaviour

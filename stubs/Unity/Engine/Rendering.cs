@@ -64,8 +64,6 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         public static Camera main { get { foreach (var o in live) if (o is Camera c && c.isActiveAndEnabled) return c; return null; } }
-        public float orthographicSize { get; set; } = 5f;
-        public Color backgroundColor { get; set; } = Color.black;
     }
 
     public struct MinMaxCurve
@@ -81,7 +79,7 @@ namespace UnityEngine
         readonly EmissionModule emissionM = new(); readonly ShapeModule shapeM = new(); bool playing, paused; float t, acc; int count;
         public EmissionModule emission => emissionM; public ShapeModule shape => shapeM;
         public bool isPlaying => playing && !paused; public bool isPaused => paused;
-        public float time => t; public int particleCount => count;
+        public float time => t;
         public void Play(bool withChildren = true) { playing = true; paused = false; foreach (var c in Kids(withChildren)) c.Play(false); }
         public void Pause(bool withChildren = true) { if (playing) paused = true; foreach (var c in Kids(withChildren)) c.Pause(false); }
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
@@ -99,7 +97,6 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int hash; internal float time;
-        public int fullPathHash => hash; public float normalizedTime => time;
         public bool IsName(string name) => Animator.StringToHash(name) == hash || Animator.StringToHash("Base Layer." + name) == hash;
     }
     public sealed class Animator : Behaviour

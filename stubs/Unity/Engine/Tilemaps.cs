@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 namespace UnityEngine
 {
-    public sealed class Grid : Behaviour { public Vector3 cellSize { get; set; } = Vector3.one; }
+    public sealed class Grid : Behaviour { }
 }
 namespace UnityEngine.Tilemaps
 {
@@ -22,10 +22,6 @@ namespace UnityEngine.Tilemaps
     public class Tile : TileBase
     {
         public enum ColliderType { None, Sprite, Grid }
-        public Sprite sprite; public Color color = Color.white; public Matrix4x4 transform = Matrix4x4.identity;
-        public GameObject gameObject; public TileFlags flags = TileFlags.LockColor; public ColliderType colliderType = ColliderType.Sprite;
-        public override void GetTileData(Vector3Int position, ITilemap tilemap, ref TileData tileData)
-        { tileData.sprite = sprite; tileData.color = color; tileData.transform = transform; tileData.gameObject = gameObject; tileData.flags = flags; tileData.colliderType = colliderType; }
     }
     public class ITilemap
     {
@@ -57,10 +53,8 @@ namespace UnityEngine.Tilemaps
             View.dirty.Clear();
         }
         public void RefreshTile(Vector3Int position) { View.RefreshTile(position); Flush(); }
-        public void RefreshAllTiles() { foreach (var p in cells.Keys) View.RefreshTile(p); Flush(); }
         public TileBase GetTile(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.tile : null;
         public T GetTile<T>(Vector3Int position) where T : TileBase => GetTile(position) as T;
-        public bool HasTile(Vector3Int position) => cells.ContainsKey(position);
         public Sprite GetSprite(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.data.sprite : null;
         public Color GetColor(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.data.color : Color.white;
     }

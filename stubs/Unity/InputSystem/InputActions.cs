@@ -15,13 +15,12 @@ namespace UnityEngine.InputSystem
 
     public struct InputBinding
     {
-        [Flags] public enum DisplayStringOptions { DontUseShortDisplayNames = 1, DontOmitDevice = 2, DontIncludeInteractions = 4, IgnoreBindingOverrides = 8 }
+        [Flags] public enum DisplayStringOptions { DontUseShortDisplayNames = 1, DontOmitDevice = 2, DontIncludeInteractions = 4 }
         public string name, path, interactions, processors, groups, action, overridePath, overrideInteractions, overrideProcessors;
         public bool isComposite, isPartOfComposite;
         public Guid id;
         public string effectivePath => overridePath ?? path;
         public string effectiveProcessors => overrideProcessors ?? processors;
-        public string effectiveInteractions => overrideInteractions ?? interactions;
         public bool hasOverrides => overridePath != null || overrideProcessors != null || overrideInteractions != null;
         public override string ToString() => (action != null ? action + ":" : "") + effectivePath;
     }
@@ -39,7 +38,6 @@ namespace UnityEngine.InputSystem
         public string expectedControlType { get; set; }
         public string processors { get; internal set; }
         public string interactions { get; internal set; }
-        public InputActionMap actionMap => map;
         public ReadOnlyArray<InputBinding> bindings => new(bs);
         public ReadOnlyArray<InputControl> controls => new(bs.Where(b => !b.isComposite).SelectMany(b => InputSystem.Resolve(b.effectivePath)).Distinct().ToArray());
         public bool enabled { get; private set; }
@@ -74,10 +72,8 @@ namespace UnityEngine.InputSystem
         internal void Kill() { enabled = false; serial++; InputSystem.live.Remove(this); ph = InputActionPhase.Waiting; pressed = suppress = false; activeControl = null; val = null; }
 
         public TValue ReadValue<TValue>() where TValue : struct => Cast<TValue>(enabled ? val : null, this);
-        public object ReadValueAsObject() => enabled ? val : null;
         public bool IsPressed() => enabled && pressed;
         public bool WasPressedThisFrame() => enabled && pressedAt == InputSystem.updateCount;
-        public bool WasReleasedThisFrame() => enabled && releasedAt == InputSystem.updateCount;
         public bool WasPerformedThisFrame() => enabled && performedAt == InputSystem.updateCount;
         public override string ToString() => map != null ? map.name + "/" + name : name;
 
@@ -162,8 +158,6 @@ namespace UnityEngine.InputSystem
             public bool performed => p == InputActionPhase.Performed;
             public bool canceled => p == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => Cast<TValue>(v, a);
-            public object ReadValueAsObject() => v;
-            public bool ReadValueAsButton() => Magnitude(v) >= ButtonControl.PressPoint;
         }
     }
 
@@ -190,7 +184,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject, IInputActionCollection2, IHostCopy
     {
         internal readonly List<InputActionMap> maps = new();
-        public ReadOnlyArray<InputActionMap> actionMaps => new(maps);
         public bool enabled => maps.Any(m => m.enabled);
 
         public static InputActionAsset FromJson(string json)

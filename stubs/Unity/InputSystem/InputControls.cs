@@ -21,21 +21,17 @@ namespace UnityEngine.InputSystem.Utilities
 
 namespace UnityEngine.InputSystem.Layouts
 {
-    public struct InputDeviceDescription { public string interfaceName, deviceClass, manufacturer, product; }
+    public struct InputDeviceDescription { }
 }
 
 namespace UnityEngine.InputSystem
 {
     public enum Key
     {
-        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket, Minus, Equals,
+        None, Space, Enter,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
-        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, LeftMeta, RightMeta, ContextMenu, Escape,
-        LeftArrow, RightArrow, UpArrow, DownArrow, Backspace, PageDown, PageUp, Home, End, Insert, Delete, CapsLock, NumLock, PrintScreen, ScrollLock, Pause,
-        NumpadEnter, NumpadDivide, NumpadMultiply, NumpadPlus, NumpadMinus, NumpadPeriod, NumpadEquals,
-        Numpad0, Numpad1, Numpad2, Numpad3, Numpad4, Numpad5, Numpad6, Numpad7, Numpad8, Numpad9,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
+        LeftShift, Escape,
+        LeftArrow, RightArrow, UpArrow, DownArrow
     }
 
     public abstract class InputControl
@@ -48,7 +44,6 @@ namespace UnityEngine.InputSystem
         public InputControl parent { get; internal set; }
         public InputDevice device { get; internal set; }
         public string path => parent == null ? "/" + name : parent.path + "/" + name;
-        public ReadOnlyArray<InputControl> children => new(kids);
         public abstract object ReadValueAsObject();
         public virtual float EvaluateMagnitude() => 0;
         public override string ToString() => layout + ":" + path;
@@ -93,8 +88,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         internal const float PressPoint = .5f;
         public bool isPressed => ReadValue() >= PressPoint;
-        public bool wasPressedThisFrame => rise == InputSystem.updateCount;
-        public bool wasReleasedThisFrame => fall == InputSystem.updateCount;
     }
 
     public class KeyControl : ButtonControl { public Key keyCode { get; internal set; } }

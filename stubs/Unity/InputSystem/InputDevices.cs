@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine.InputSystem.Controls;
-using UnityEngine.InputSystem.Layouts;
 using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
@@ -17,8 +16,6 @@ namespace UnityEngine.InputSystem
     {
         internal readonly List<InputControl> flat = new();
         public int deviceId { get; internal set; }
-        public InputDeviceDescription description { get; internal set; }
-        public ReadOnlyArray<InputControl> allControls => new(flat);
         public override object ReadValueAsObject() => null;
         public virtual void MakeCurrent() { }
         internal virtual void Removed() { }
@@ -32,7 +29,7 @@ namespace UnityEngine.InputSystem
 
     public class Keyboard : InputDevice
     {
-        readonly KeyControl[] keys = new KeyControl[(int)Key.F12 + 1];
+        readonly KeyControl[] keys = new KeyControl[(int)Key.DownArrow + 1];
         public static Keyboard current { get; private set; }
         public KeyControl this[Key key] => (int)key > 0 && (int)key < keys.Length ? keys[(int)key] : throw new ArgumentOutOfRangeException(nameof(key));
         public Keyboard()
@@ -41,7 +38,7 @@ namespace UnityEngine.InputSystem
             {
                 if (k == Key.None) continue;
                 string s = k.ToString();
-                keys[(int)k] = Add(s.StartsWith("Digit") ? s[5..] : char.ToLowerInvariant(s[0]) + s[1..], new KeyControl { keyCode = k }, "Key");
+                keys[(int)k] = Add(char.ToLowerInvariant(s[0]) + s[1..], new KeyControl { keyCode = k }, "Key");
             }
         }
         public override void MakeCurrent() => current = this;
@@ -55,12 +52,10 @@ namespace UnityEngine.InputSystem
         public Vector2Control delta { get; }
         public Vector2Control scroll { get; }
         public ButtonControl leftButton { get; }
-        public ButtonControl rightButton { get; }
-        public ButtonControl middleButton { get; }
         public Mouse()
         {
             position = Add("position", new Vector2Control(), "Vector2"); delta = Add("delta", new Vector2Control(), "Vector2"); scroll = Add("scroll", new Vector2Control(), "Vector2");
-            leftButton = Add("leftButton", new ButtonControl(), "Button"); rightButton = Add("rightButton", new ButtonControl(), "Button"); middleButton = Add("middleButton", new ButtonControl(), "Button");
+            leftButton = Add("leftButton", new ButtonControl(), "Button");
         }
         public override void MakeCurrent() => current = this;
         internal override void Removed() { if (current == this) current = null; }
@@ -69,20 +64,15 @@ namespace UnityEngine.InputSystem
     public class Gamepad : InputDevice
     {
         public static Gamepad current { get; private set; }
-        public static ReadOnlyArray<Gamepad> all => new(InputSystem.devs.OfType<Gamepad>().ToArray());
         public DpadControl dpad { get; }
         public ButtonControl buttonSouth { get; }
         public ButtonControl buttonWest { get; }
         public ButtonControl buttonNorth { get; }
         public ButtonControl buttonEast { get; }
-        public ButtonControl leftStickButton { get; }
-        public ButtonControl rightStickButton { get; }
         public ButtonControl startButton { get; }
         public ButtonControl selectButton { get; }
         public ButtonControl leftShoulder { get; }
         public ButtonControl rightShoulder { get; }
-        public ButtonControl leftTrigger { get; }
-        public ButtonControl rightTrigger { get; }
         public StickControl leftStick { get; }
         public StickControl rightStick { get; }
         public Gamepad()
@@ -90,8 +80,8 @@ namespace UnityEngine.InputSystem
             ButtonControl B(string n) => Add(n, new ButtonControl(), "Button");
             dpad = Add("dpad", new DpadControl(), "Dpad");
             buttonSouth = B("buttonSouth"); buttonWest = B("buttonWest"); buttonNorth = B("buttonNorth"); buttonEast = B("buttonEast");
-            leftStickButton = B("leftStickButton"); rightStickButton = B("rightStickButton"); startButton = B("start"); selectButton = B("select");
-            leftShoulder = B("leftShoulder"); rightShoulder = B("rightShoulder"); leftTrigger = B("leftTrigger"); rightTrigger = B("rightTrigger");
+            startButton = B("start"); selectButton = B("select");
+            leftShoulder = B("leftShoulder"); rightShoulder = B("rightShoulder");
             leftStick = Add("leftStick", new StickControl(), "Stick"); rightStick = Add("rightStick", new StickControl(), "Stick");
         }
         public override void MakeCurrent() => current = this;
@@ -126,7 +116,6 @@ namespace UnityEngine.InputSystem
         static readonly Dictionary<string, InputProcessor[]> processorCache = new();
         static readonly Dictionary<string, InputControl[]> resolved = new();
 
-        public static ReadOnlyArray<InputDevice> devices => new(devs.ToArray());
         public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
 
         public static InputDevice AddDevice(string layout, string name = null)
@@ -136,12 +125,10 @@ namespace UnityEngine.InputSystem
             string canon = layouts.Keys.First(k => string.Equals(k, layout, StringComparison.OrdinalIgnoreCase)), baseName = name ?? canon;
             d.layout = canon; d.displayName = canon; d.deviceId = nextId++; d.name = baseName;
             for (int n = 1; devs.Any(x => string.Equals(x.name, d.name, StringComparison.OrdinalIgnoreCase)); n++) d.name = baseName + n;
-            d.description = new InputDeviceDescription { product = canon };
             d.Finish(); devs.Add(d); resolved.Clear(); d.MakeCurrent();
             onDeviceChange?.Invoke(d, InputDeviceChange.Added);
             return d;
         }
-        public static TDevice AddDevice<TDevice>(string name = null) where TDevice : InputDevice => (TDevice)AddDevice(typeof(TDevice).Name, name);
         public static void RemoveDevice(InputDevice device)
         {
             if (device == null || !devs.Remove(device)) return;

@@ -17,8 +17,6 @@ namespace UnityEngine.InputSystem
             action.bs[bindingIndex] = change(action.bs[bindingIndex]);
         }
         public static void ApplyBindingOverride(this InputAction action, int bindingIndex, string path) => Edit(action, bindingIndex, b => b with { overridePath = path });
-        public static void ApplyBindingOverride(this InputAction action, int bindingIndex, InputBinding bindingOverride) => Edit(action, bindingIndex,
-            b => b with { overridePath = bindingOverride.overridePath, overrideInteractions = bindingOverride.overrideInteractions, overrideProcessors = bindingOverride.overrideProcessors });
         public static void RemoveBindingOverride(this InputAction action, int bindingIndex) => Edit(action, bindingIndex, b => b with { overridePath = null, overrideInteractions = null, overrideProcessors = null });
         public static void RemoveAllBindingOverrides(this InputAction action) { for (int i = 0; i < action.bs.Count; i++) action.RemoveBindingOverride(i); }
         public static void RemoveAllBindingOverrides(this IInputActionCollection2 actions) { foreach (var a in actions) a.RemoveAllBindingOverrides(); }
@@ -28,7 +26,7 @@ namespace UnityEngine.InputSystem
         {
             if (bindingIndex < 0 || bindingIndex >= action.bs.Count) throw new ArgumentOutOfRangeException(nameof(bindingIndex));
             var b = action.bs[bindingIndex];
-            if (!b.isComposite) return InputSystem.HumanPath((options & InputBinding.DisplayStringOptions.IgnoreBindingOverrides) != 0 ? b.path : b.effectivePath);
+            if (!b.isComposite) return InputSystem.HumanPath(b.effectivePath);
             var parts = new List<string>();
             for (int j = bindingIndex + 1; j < action.bs.Count && action.bs[j].isPartOfComposite; j++) parts.Add(action.GetBindingDisplayString(j, options));
             return string.Join("/", parts);
@@ -69,8 +67,6 @@ namespace UnityEngine.InputSystem
             InputAction target; int index = -1, startedAt; string expected, cancelPath;
             readonly List<string> excluded = new() { "<Mouse>/position", "<Mouse>/delta", "<Mouse>/scroll" }, required = new();
             Action<RebindingOperation> onComplete, onCancel;
-            public InputAction action => target;
-            public InputControl selectedControl { get; private set; }
             public bool started { get; private set; }
             public bool completed { get; private set; }
             public bool canceled { get; private set; }
@@ -87,7 +83,7 @@ namespace UnityEngine.InputSystem
             public RebindingOperation Start()
             {
                 if (target == null) throw new InvalidOperationException("Must set action to rebind");
-                started = true; completed = canceled = false; selectedControl = null; startedAt = InputSystem.updateCount;
+                started = true; completed = canceled = false; startedAt = InputSystem.updateCount;
                 if (!InputSystem.rebinds.Contains(this)) InputSystem.rebinds.Add(this);
                 return this;
             }
@@ -118,7 +114,7 @@ namespace UnityEngine.InputSystem
                 var pick = risen.Where(c => !excluded.Any(p => InputSystem.Matches(p, c, true)) && (required.Count == 0 || required.Any(p => InputSystem.Matches(p, c, true))) && Fits(c))
                     .OrderByDescending(c => c.EvaluateMagnitude()).FirstOrDefault();
                 if (pick == null) return;
-                selectedControl = pick; completed = true; InputSystem.rebinds.Remove(this);
+                completed = true; InputSystem.rebinds.Remove(this);
                 string path = "<" + InputSystem.GeneralLayout(pick.device.layout) + ">" + pick.path[pick.device.path.Length..];
                 int at = index >= 0 ? index : target.bs.FindIndex(b => !b.isComposite);
                 if (at >= 0) target.ApplyBindingOverride(at, path); else target.AddBinding(path);

@@ -1,4 +1,4 @@
-// Stand-in for the Input System's UI input module (UnityEngine.InputSystem.UI), not the real one: submit, cancel and navigation from actions; no pointer raycasting.
+// Stand-in for the Input System's UI input module (UnityEngine.InputSystem.UI), not the real one: submit and navigation from actions; no cancel handling or pointer raycasting.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -31,9 +31,6 @@ namespace UnityEngine.InputSystem.UI
             InputAction action = Live(submit);
             if (action != null && action.WasPerformedThisFrame() && system.currentSelectedGameObject)
                 EventSystem.Send<ISubmitHandler>(system.currentSelectedGameObject, h => h.OnSubmit(new BaseEventData(system)));
-            action = Live(cancel);
-            if (action != null && action.WasPerformedThisFrame() && system.currentSelectedGameObject)
-                EventSystem.Send<ICancelHandler>(system.currentSelectedGameObject, h => h.OnCancel(new BaseEventData(system)));
         }
 
         // First move at once, the next after moveRepeatDelay, then every moveRepeatRate while held (unscaled time).
@@ -50,12 +47,8 @@ namespace UnityEngine.InputSystem.UI
             nextMoveTime = now + (direction == lastMove ? moveRepeatRate : moveRepeatDelay);
             lastMove = direction;
             GameObject selected = system.currentSelectedGameObject;
-            if (!selected)
-            {
-                if (system.firstSelectedGameObject) system.SetSelectedGameObject(system.firstSelectedGameObject);
-                return;
-            }
-            AxisEventData data = new AxisEventData(system) { moveVector = vector, moveDir = direction };
+            if (!selected) return;
+            AxisEventData data = new AxisEventData(system) { moveDir = direction };
             EventSystem.Send<IMoveHandler>(selected, h => h.OnMove(data));
         }
     }

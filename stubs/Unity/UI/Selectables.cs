@@ -18,19 +18,7 @@ namespace UnityEngine.UI
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
-    public struct ColorBlock
-    {
-        public Color normalColor { get; set; }
-        public Color highlightedColor { get; set; }
-        public Color pressedColor { get; set; }
-        public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f)
-        };
-    }
+    public struct ColorBlock { }
 
     public class Selectable : UIBehaviour, IMoveHandler, ISelectHandler, IDeselectHandler
     {
@@ -38,7 +26,7 @@ namespace UnityEngine.UI
         bool isInteractable = true;
 
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        public ColorBlock colors { get; set; }
         public Graphic targetGraphic { get; set; }
         public bool interactable
         {
@@ -140,13 +128,7 @@ namespace UnityEngine.UI
         public Direction direction { get; set; }
         public float minValue { get => min; set { min = value; Set(current, true); } }
         public float maxValue { get => max; set { max = value; Set(current, true); } }
-        public bool wholeNumbers { get => whole; set { whole = value; Set(current, true); } }
         public float value { get => current; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(min, max) ? 0 : Mathf.InverseLerp(min, max, value);
-            set => this.value = Mathf.Lerp(min, max, value);
-        }
         public void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool notify)
