@@ -70,8 +70,8 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => Host.resources.TryGetValue(path, out var o) && o is T t && t ? t : Resolve<T>(o);
-        static T Resolve<T>(Object o) where T : Object => o is GameObject go && go ? go.GetComponent<T>() : null;
+        // The host registers no assets, so every load is a missing asset.
+        public static T Load<T>(string path) where T : Object => null;
     }
 
     public static class JsonUtility
@@ -123,7 +123,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0, m_Type1;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
     }

@@ -10,7 +10,6 @@ namespace UnityEngine
     public static class Host
     {
         internal static readonly Dictionary<string, Action> scenes = new();
-        internal static readonly Dictionary<string, Object> resources = new();
         internal static bool quit, initialized; internal static string current, pending;
         internal static Action InputUpdate, InputReset;
 
@@ -48,7 +47,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Loop.DestroyScene(true);
-            scenes.Clear(); resources.Clear(); quit = false; initialized = false; current = pending = null;
+            scenes.Clear(); quit = false; initialized = false; current = pending = null;
             Time.Reset(); Screen.Reset(); AudioListener.volume = 1f;
             InputReset?.Invoke();
         }

@@ -164,7 +164,7 @@ namespace UnityEngine
             }
             if (type.GetCustomAttribute<DisallowMultipleComponent>(true) != null && go.GetComponent(type)) return null;
             foreach (RequireComponent rc in type.GetCustomAttributes<RequireComponent>(true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (var req in new[] { rc.m_Type0, rc.m_Type1 })
                     if (req != null && !go.GetComponent(req)) Add(go, req);
             var c = (Component)Activator.CreateInstance(type, true);
             go.Attach(c);

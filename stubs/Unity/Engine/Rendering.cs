@@ -76,18 +76,18 @@ namespace UnityEngine
     {
         public sealed class EmissionModule { public bool enabled = true; public MinMaxCurve rateOverTime = 10f; }
         public sealed class ShapeModule { public bool enabled = true; public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone; public Vector3 position, scale = Vector3.one; }
-        readonly EmissionModule emissionM = new(); readonly ShapeModule shapeM = new(); bool playing, paused; float t, acc; int count;
+        readonly EmissionModule emissionM = new(); readonly ShapeModule shapeM = new(); bool playing, paused; float t;
         public EmissionModule emission => emissionM; public ShapeModule shape => shapeM;
         public bool isPlaying => playing && !paused; public bool isPaused => paused;
         public float time => t;
         public void Play(bool withChildren = true) { playing = true; paused = false; foreach (var c in Kids(withChildren)) c.Play(false); }
         public void Pause(bool withChildren = true) { if (playing) paused = true; foreach (var c in Kids(withChildren)) c.Pause(false); }
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
-        { playing = paused = false; if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) { count = 0; t = acc = 0; } foreach (var c in Kids(withChildren)) c.Stop(false, stopBehavior); }
+        { playing = paused = false; if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) t = 0; foreach (var c in Kids(withChildren)) c.Stop(false, stopBehavior); }
         public void Simulate(float dt, bool withChildren = true, bool restart = true, bool fixedTimeStep = true)
         {
-            if (restart) { t = acc = 0; count = 0; }
-            t += dt; if (emissionM.enabled) { acc += emissionM.rateOverTime.constant * dt; int n = (int)acc; acc -= n; count += n; }
+            if (restart) t = 0;
+            t += dt;
             playing = paused = true; foreach (var c in Kids(withChildren)) c.Simulate(dt, false, restart, fixedTimeStep);
         }
         IEnumerable<ParticleSystem> Kids(bool on) { if (!on) yield break; foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) yield return p; }
@@ -96,21 +96,21 @@ namespace UnityEngine
     public sealed class RuntimeAnimatorController : Object { internal List<string> states = new(); }
     public struct AnimatorStateInfo
     {
-        internal int hash; internal float time;
+        internal int hash;
         public bool IsName(string name) => Animator.StringToHash(name) == hash || Animator.StringToHash("Base Layer." + name) == hash;
     }
     public sealed class Animator : Behaviour
     {
-        int state; float stateTime; bool chosen;
+        int state; bool chosen;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f; public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; } public AnimatorUpdateMode updateMode { get; set; }
         public static int StringToHash(string name) { uint c = 0xFFFFFFFF; foreach (byte b in Encoding.UTF8.GetBytes(name)) { c ^= b; for (int k = 0; k < 8; k++) c = (c >> 1) ^ (0xEDB88320 & (uint)-(int)(c & 1)); } return (int)~c; }
         int Default => runtimeAnimatorController && runtimeAnimatorController.states.Count > 0 ? StringToHash("Base Layer." + runtimeAnimatorController.states[0]) : 0;
         public bool HasState(int layerIndex, int stateID) { if (!runtimeAnimatorController || layerIndex != 0) return false; foreach (var s in runtimeAnimatorController.states) if (StringToHash("Base Layer." + s) == stateID || StringToHash(s) == stateID) return true; return false; }
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { state = stateNameHash; chosen = true; if (!float.IsNegativeInfinity(normalizedTime)) stateTime = normalizedTime; }
-        public void Rebind() { chosen = false; stateTime = 0; }
-        public void Update(float deltaTime) { if (!chosen) { state = Default; chosen = true; } stateTime += deltaTime * speed; }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new() { hash = chosen ? state : Default, time = stateTime };
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { state = stateNameHash; chosen = true; }
+        public void Rebind() { chosen = false; }
+        public void Update(float deltaTime) { if (!chosen) { state = Default; chosen = true; } }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new() { hash = chosen ? state : Default };
     }
 }

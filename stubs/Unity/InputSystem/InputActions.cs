@@ -30,7 +30,7 @@ namespace UnityEngine.InputSystem
     public sealed class InputAction
     {
         internal InputActionMap map; internal readonly List<InputBinding> bs = new();
-        internal bool initialStateCheck, pressed, suppress; internal int serial, pressedAt = -1, releasedAt = -1, performedAt = -1;
+        internal bool initialStateCheck, pressed, suppress; internal int serial, pressedAt = -1, performedAt = -1;
         internal object val; InputActionPhase ph = InputActionPhase.Waiting;
         public string name { get; internal set; }
         public InputActionType type { get; internal set; }
@@ -127,7 +127,7 @@ namespace UnityEngine.InputSystem
             if (suppress) { if (m < ButtonControl.PressPoint * .75f) suppress = false; return; }
             bool was = pressed;
             pressed = m >= (was ? ButtonControl.PressPoint * .75f : ButtonControl.PressPoint);
-            if (pressed && !was) pressedAt = update; else if (was && !pressed) releasedAt = update;
+            if (pressed && !was) pressedAt = update;
             bool changed = !Same(v, val); var old = activeControl; val = v;
             void Q(InputActionPhase p, InputControl ctl) => queue.Add((this, serial, p, ctl, v));
             void Perform(bool start) { if (start) Q(InputActionPhase.Started, c); ph = InputActionPhase.Performed; activeControl = c; performedAt = update; Q(InputActionPhase.Performed, c); }

@@ -37,7 +37,7 @@ namespace UnityEngine.InputSystem
     public abstract class InputControl
     {
         internal readonly List<InputControl> kids = new();
-        internal float last; internal int rise = -1, fall = -1;
+        internal float last; internal int rise = -1;
         public string name { get; internal set; }
         public string displayName { get; internal set; }
         public string layout { get; internal set; }
@@ -50,11 +50,11 @@ namespace UnityEngine.InputSystem
 
         internal T Add<T>(string childName, T c, string childLayout) where T : InputControl
         { c.name = childName; c.layout = childLayout; c.displayName = Human(childName); c.parent = this; kids.Add(c); return c; }
-        // Remembers when the control crossed its actuation threshold (press point for buttons), once per input update.
+        // Remembers when the control rose past its actuation threshold (press point for buttons), once per input update.
         internal void Track(int update)
         {
             float m = EvaluateMagnitude(), t = this is ButtonControl ? ButtonControl.PressPoint : .2f;
-            if (last < t && m >= t) rise = update; else if (last >= t && m < t) fall = update;
+            if (last < t && m >= t) rise = update;
             last = m;
         }
         internal static string Human(string n)

@@ -122,7 +122,6 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         public class SliderEvent : UnityEvent<float> { }
         float min, max = 1, current;
-        bool whole;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public Direction direction { get; set; }
@@ -134,7 +133,6 @@ namespace UnityEngine.UI
         void Set(float input, bool notify)
         {
             float v = Mathf.Clamp(input, min, max);
-            if (whole) v = Mathf.Round(v);
             if (v == current) return;
             current = v;
             if (notify) onValueChanged.Invoke(v);
@@ -155,7 +153,7 @@ namespace UnityEngine.UI
                 MoveDirection.Up => FindSelectableOnUp(), _ => FindSelectableOnDown()
             };
             if (!alongAxis || linked) { base.OnMove(eventData); return; }
-            float step = whole ? 1 : (max - min) * 0.1f;
+            float step = (max - min) * 0.1f;
             bool increase = (d == MoveDirection.Right || d == MoveDirection.Up) != Reversed;
             value = value + (increase ? step : -step);
         }
