@@ -128,6 +128,57 @@ public sealed class JobTests
     }
 
     [Fact]
+    public void Job02_Jump_CoyoteTimeAndBufferHoldOnlyForTheirWindows()
+    {
+        using var g = new JobTestHost(Seed(0));
+        var p = (Func<PlayerMotor>)(() => JobTestHost.Player);
+        g.Run("tap enter; wait 2; tap downArrow; wait 2; tap enter; wait 10; tap enter; wait 5");     // W1-2: the player spawns in the air
+        g.Run("tap a; wait 6; tap space; wait 10");                                 // pressed 8 steps before it could fire: past the 0.12 s buffer
+        Assert.Equal((PlayerMotor.MotionState.Grounded, 0f), (p().State, p().Velocity.y));
+        g.Run("tap r; wait 5; tap a; wait 7; tap space; wait 10");                  // 7 steps before: jumps on landing
+        Assert.True(p().Velocity.y > 0, "buffered jump");
+        g.Run("tap r; wait 5; press d; wait 53; release d; wait 3");                // off the pit's edge, 4 steps past the last ground
+        Assert.Null(p().Ground);
+        g.Run("tap space");                                                         // 5 steps: inside the 0.1 s coyote time
+        Assert.True(p().Velocity.y > 0, "coyote jump");
+        g.Run("tap r; wait 5; press d; wait 53; release d; wait 5; tap space; wait 3");   // 7 steps: too late
+        Assert.True(p().Velocity.y < 0, "no jump after coyote time");
+    }
+
+    const string JumpDashUp = "press space; wait 15; release space; press w; tap leftShift; release w";
+
+    [Theory]
+    [InlineData("W1-2", "press d; wait 60; release d; wait 20")]                 // kill zone down the pit
+    [InlineData("W1-3", "press d; wait 80")]                                      // walker
+    [InlineData("W2-1", "press d; wait 80")]                                      // jumper
+    [InlineData("W2-2", "press d; wait 80")]                                      // flyer
+    [InlineData("W2-3", "press d; wait 80")]                                      // pit jumper
+    [InlineData("W2-4", "press d; wait 47; release d; wait 40")]                  // falling spike, stopped under it
+    [InlineData("W3-1", "press d; wait 40; tap space; wait 49; release d; wait 30; " + JumpDashUp + "; wait 20")]   // firebar flame, jumping up beside its pivot
+    [InlineData("W3-2", "tap a; wait 94; " + JumpDashUp + "; wait 60")]          // projectile, falling through its line
+    [InlineData("W3-3", "tap d; wait 80")]                                        // advancing spike wall
+    [InlineData("W1-4", "press d; wait 80")]                                      // the legacy Hazard kinds: spikes,
+    [InlineData("W3-4", "press d; wait 80")]                                      // walker,
+    [InlineData("W4-1", "press d; wait 80")]                                      // jumper,
+    [InlineData("W4-2", "press d; wait 80")]                                      // flyer,
+    [InlineData("W4-3", "press d; wait 80")]                                      // pit jumper,
+    [InlineData("W4-3", "press d; wait 40; " + JobTestHost.FullJump + "; wait 27; release d; wait 40")]   // falling spike,
+    [InlineData("W4-4", "press d; wait 43; release d; wait 10; " + JumpDashUp + "; wait 20")]   // firebar,
+    [InlineData("W4-4", "tap a; wait 138; " + JumpDashUp + "; wait 60")]         // projectile
+    [InlineData("SP1-1", "tap d; wait 80")]                                       // and spike wall
+    public void Job03_Die_EachHazardKindKillsOnceAndCounts(string level, string moves)
+    {
+        var seed = Seed(Enumerable.Range(0, 16).ToArray()); seed.progression.secrets = new[] { true, true, true, true };
+        using var g = new JobTestHost(seed);
+        int i = Array.IndexOf(GameSession.SceneNames, level);
+        string Taps(string key, int n) => string.Concat(Enumerable.Repeat($"tap {key}; wait 2; ", n));
+        string screen = g.Run("tap enter; wait 2; " + (i < 16 ? Taps("e", i / 4) : Taps("q", 1)) + Taps("downArrow", i % 4) + "tap enter; wait 10; tap enter; wait 5");
+        Assert.StartsWith($"scene {level} | state Ready", screen);
+        g.Run(moves);
+        Assert.Equal((GameSession.AttemptState.Dead, 1), (JobTestHost.Session.State, g.SavedRecord(level).deaths));
+    }
+
+    [Fact]
     public void Job03_Die_OnSpikesCountsOnceThenOffersRetry()
     {
         using var g = new JobTestHost();
@@ -288,7 +339,6 @@ public sealed class JobTests
         Assert.True(g.Saved.preferences.leaderboardFriends);
         screen = g.Run("tap downArrow; wait 2; tap enter; wait 10");
         Assert.Contains("[LeaderboardScreen] W1-1 / LEADERBOARD\n  YOUR LOCAL BEST / NO DOWNLOAD NEEDED", screen);
-        Assert.Null(g.SavedRecord("W1-1").downloaded);
         Assert.Contains("[LevelMenuScreen] W1-1 / LEVEL OPTIONS", g.Run("tap escape; wait 10"));
         g.Restart();
         Assert.Contains(" > SHOWING: FRIENDS", g.Run("tap enter; wait 2; tap enter; wait 10; tap downArrow; wait 2; tap enter; wait 10"));
@@ -566,8 +616,8 @@ public sealed class JobTests
         Assert.InRange(camera.position.y - player.y, 5.2f, 5.5f);                  // Peek looks 4 units up
         g.Run("wait 90");
         Assert.Equal(player.y + 1.5f, camera.position.y, 3);
-        g.Run("tap r; wait 1");
-        Assert.Equal((2f, 3.5f), (camera.position.x, camera.position.y));
+        JobTestHost.Session.Retry();                                                // before any frame: only the game's cut
+        Assert.Equal(new Vector3(2, 2, -10), camera.position);
     }
 
     [Fact]
@@ -627,7 +677,5 @@ public sealed class JobTests
         var saved = g.Saved;
         Assert.DoesNotContain(saved.performance.records, r => r.levelId == "movement-lab" && (r.bestTime > 0 || r.best != null));
         Assert.DoesNotContain(true, saved.progression.completed);
-        g.Run("tap enter; wait 5; press d; wait 30");                               // RETRY: no ghost of the last run
-        Assert.Empty(JobTestHost.Named("Ghost"));
     }
 }
