@@ -218,8 +218,9 @@ namespace EldaVel
             return false;
         }
         /// <summary>
-        /// Values at or below zero mean no time. For example, 83.5 is shown as 01:23.500.
+        /// Values at or below zero mean no time. For example, 83.5 is shown as 01:23.500. The time is
+        /// rounded to the millisecond first, so 59.9996 is shown as 01:00.000.
         /// </summary>
-        public static string TimeText(double t) => t <= 0 ? "--:--.---" : $"{(int)(t / 60):00}:{(t % 60):00.000}";
+        public static string TimeText(double t) => t <= 0 ? "--:--.---" : $"{(int)((t = Math.Round(t, 3, MidpointRounding.AwayFromZero)) / 60):00}:{(t % 60):00.000}";
     }
 }

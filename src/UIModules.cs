@@ -134,7 +134,7 @@ namespace EldaVel
             Replay current = Session.Saves.GetRecord(GameSession.SceneNames[levelIndex]).downloaded;
             ConfirmationScreen prompt = Menu.View.downloadGhost;
             prompt.heading.text = current == null ? "USE TEST GHOST?" : "REPLACE GHOST?";
-            prompt.subtitle.text = entry.name + " / " + SaveStore.TimeText(entry.time) +
+            prompt.subtitle.text = LevelMenuScreen.SafeName(entry.name) + " / " + SaveStore.TimeText(entry.time) +
                 "\nDevelopment test replay, not a real clear.\n" +
                 (current == null ? "Cache this replay for this level?" : "Replace this level's downloaded ghost?\nYour personal best stays.");
             // Cancelling the prompt returns here through Refresh, which rebuilds the whole screen.
@@ -236,7 +236,7 @@ namespace EldaVel
         /// Strips angle brackets and line breaks so a name cannot inject markup or extra lines, and
         /// caps it at 22 characters. A 30-character name keeps 21 characters plus an ellipsis.
         /// </summary>
-        static string SafeName(string value)
+        internal static string SafeName(string value)
         {
             if (string.IsNullOrWhiteSpace(value)) return "UNKNOWN PLAYER";
             value = value.Replace("<", "").Replace(">", "").Replace("\n", " ").Replace("\r", " ");
