@@ -15,12 +15,12 @@ namespace EldaVel
         {
             if(!CanMove)return;
             // Animation does not move, bubble, or alter collision and therefore remains safe while waiting.
-            float step=Time.fixedDeltaTime;double actiontime=elapsedTime;elapsedTime+=step;UpdateAnimation(step);
+            float step=Time.fixedDeltaTime;double attemptTime=elapsedTime;elapsedTime+=step;UpdateAnimation(step);
             // The time before this step is compared, so movement starts only once more than
             // startDelay of active time has passed.
-            if(!isActiveAndEnabled||actiontime<=startDelay)return;
+            if(!isActiveAndEnabled||attemptTime<=startDelay)return;
             // Reconstruct motion from the attempt's active time and reset origin instead of accumulating movement.
-            float travelTime=(float)(actiontime-startDelay);
+            float travelTime=(float)(attemptTime-startDelay);
             // Normalizing means only the direction counts, and a zero vector gives no movement.
             // For example, with 1.5 s travel at speed 2 the wall is 3 units from its origin.
             Vector2 offset=direction.normalized*travelTime*moveSpeed;

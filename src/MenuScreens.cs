@@ -145,10 +145,10 @@ namespace EldaVel
             world = Mathf.Clamp(world, 0, worldCount - 1);
             CurrentWorld = world;
             heading.text = WorldLabel(world);
-            string[] rooms = { "BLUE HOUR", "GREEN CIRCUIT", "EMBER WORKS", "THE EDGE", "SPECIAL WORLD 1" };
+            string[] worldNames = { "BLUE HOUR", "GREEN CIRCUIT", "EMBER WORKS", "THE EDGE", "SPECIAL WORLD 1" };
             // The secrets array is indexed only for the four main worlds; SP1 (world 4) has no
             // secret entry here.
-            subtitle.text = rooms[world] + (world < 4 && Session.Store.Data.progression.secrets[world] ? "  /  SECRET FOUND" : "");
+            subtitle.text = worldNames[world] + (world < 4 && Session.Store.Data.progression.secrets[world] ? "  /  SECRET FOUND" : "");
             for (int slot = 0; slot < levels.Length; slot++)
             {
                 // Four levels per world, so world 2 slot 1 maps to campaign index 9. This assumes
@@ -172,9 +172,9 @@ namespace EldaVel
                 levels[slot].GetComponentInChildren<TextMeshProUGUI>().color = labelColor;
                 stateLabels[slot].color = timeLabels[slot].color = deathLabels[slot].color = labelColor;
             }
-            bool anyImportedPrevious = false;
-            for (int slot = 0; slot < levels.Length; slot++) anyImportedPrevious |= Session.Saves.GetRecord(GameSession.SceneNames[world * 4 + slot]).previousBestTime > 0;
-            if (anyImportedPrevious) subtitle.text += "\n! PREV: BEFORE THIS LEVEL WAS UPDATED";
+            bool anyPreviousBest = false;
+            for (int slot = 0; slot < levels.Length; slot++) anyPreviousBest |= Session.Saves.GetRecord(GameSession.SceneNames[world * 4 + slot]).previousBestTime > 0;
+            if (anyPreviousBest) subtitle.text += "\n! PREV: BEFORE THIS LEVEL WAS UPDATED";
             // From world 3, the next-world button points to SP1. While SP1 is locked it shows "?"
             // and is disabled instead of wrapping back to world 1.
             bool specialWorldLocked = world == 3 && worldCount == 4;
@@ -340,13 +340,13 @@ namespace EldaVel
                 else if (title == "MAIN WORLDS CLEAR") detail += specialWorldReady ? "\nSP1 awaits." : "\nFour worlds cleared. There are still hidden paths to find.";
                 else if (title.StartsWith("WORLD ")) detail += "\n" + (session.Level.campaignIndex < 15 ? "The next world is ready." : "The Edge is conquered.");
             }
-            var worldRecord = session.Saves.GetRecord(session.Level.levelId);
+            var record = session.Saves.GetRecord(session.Level.levelId);
             records.SetActive(!secret && session.Level.recordRuns);
             finishTime.text = SaveStore.TimeText(session.Clock);
             bestTime.text = SaveStore.TimeText(session.Store.For(session.Level.levelId).BestTime);
             recordStatus.text = session.NewRecord ? "NEW PERSONAL BEST!" : "LEVEL COMPLETE";
             recordStatus.color = session.NewRecord ? new Color(0.5f, 0.32f, 0.02f) : new Color(0.16f, 0.28f, 0.33f);
-            previousBest.text = secret || worldRecord.previousBestTime <= 0 ? "" : "! PREVIOUS BEST " + SaveStore.TimeText(worldRecord.previousBestTime) + "\nLEVEL UPDATED";
+            previousBest.text = secret || record.previousBestTime <= 0 ? "" : "! PREVIOUS BEST " + SaveStore.TimeText(record.previousBestTime) + "\nLEVEL UPDATED";
             subtitle.text = session.Level.recordRuns ? detail.Trim() : "Practice only: times and replays are not saved.";
             subtitle.rectTransform.anchoredPosition = new Vector2(18, secret ? -61 : -213);
             subtitle.rectTransform.sizeDelta = new Vector2(secret ? 202 : 372, secret ? 128 : 18); subtitle.fontSize = secret ? 10 : 7;
