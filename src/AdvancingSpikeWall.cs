@@ -26,7 +26,7 @@ namespace EldaVel
             Vector2 offset=direction.normalized*travelTime*moveSpeed;
             // Position is set from the origin each step instead of added to, so rounding errors
             // never build up and a reset origin restarts movement exactly.
-            transform.position=(Vector3)origin+new Vector3(offset.x,offset.y,0);
+            transform.position=origin+new Vector3(offset.x,offset.y,0);
         }
     }
 }

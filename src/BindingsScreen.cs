@@ -92,7 +92,7 @@ public sealed class BindingsScreen:MenuScreen
     return best?best.button:null;
    }
    // Moving down from a cell with nothing below lands on the Back button.
-   cell.button.navigation=new Navigation{mode=Navigation.Mode.Explicit,selectOnUp=Find(Vector2.up),selectOnDown=Find(Vector2.down)??(Selectable)back,selectOnLeft=Find(Vector2.left),selectOnRight=Find(Vector2.right)};
+   cell.button.navigation=new Navigation{mode=Navigation.Mode.Explicit,selectOnUp=Find(Vector2.up),selectOnDown=Find(Vector2.down)??back,selectOnLeft=Find(Vector2.left),selectOnRight=Find(Vector2.right)};
   }
   // Back, reset keys and reset pad form one row, and up from any of them goes to the last cell.
   Button[]low={back,reset,device};for(int i=0;i<low.Length;++i)low[i].navigation=new Navigation{mode=Navigation.Mode.Explicit,selectOnUp=cells[cells.Length-1].button,selectOnLeft=i>0?low[i-1]:null,selectOnRight=i+1<low.Length?low[i+1]:null};

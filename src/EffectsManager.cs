@@ -56,7 +56,7 @@ namespace EldaVel
             var effects = GetComponentsInChildren<TransientEffect>(true);
             // Deactivating first hides the effects in this frame, since Destroy only takes effect
             // at the end of the frame.
-            foreach (var effect in effects) { var component = (Component)effect; component.gameObject.SetActive(false); Destroy(component.gameObject); }
+            foreach (var effect in effects) { effect.gameObject.SetActive(false); Destroy(effect.gameObject); }
         }
     }
 }

@@ -114,7 +114,7 @@ namespace EldaVel
             // normalizes to zero and gives a stationary shot.
             Vector2 velocity = direction.normalized * projectileSpeed;
             shot.Launch(velocity, projectileLifetime);
-            GameSession.Instance.Audio.PlayCue(GameSound.Projectile, (Vector2)transform.position);
+            GameSession.Instance.Audio.PlayCue(GameSound.Projectile, transform.position);
         }
 
         void OnDrawGizmosSelected()

@@ -39,7 +39,7 @@ namespace EldaVel
                     }
                     // Versions outside 1..4 or broken sections are skipped so the backup gets a
                     // chance.
-                    if (loaded == null || loaded.version < 1 || loaded.version > 4 ||
+                    if (loaded == null || loaded.version < 1 || loaded.version > CurrentSchemaVersion ||
                         !ValidProgression(loaded) || loaded.preferences == null || loaded.performance?.records == null)
                         continue;
                     Data = loaded;

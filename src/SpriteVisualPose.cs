@@ -51,7 +51,7 @@ namespace EldaVel
             // -0.5 and scale.y = 0.8, the offset is -0.5*0.2 = -0.1.
             if(anchorFeet&&source.sprite)renderedOffset.y+=source.sprite.bounds.min.y*(1f-scale.y);
             display.transform.localPosition=renderedOffset;
-            if(motion)display.transform.position+=(Vector3)motion.Offset;
+            if(motion)display.transform.position+=motion.Offset;
         }
 
         public void ResetPose(){scale=Vector2.one;offset=Vector2.zero;}
