@@ -99,7 +99,7 @@ namespace EldaVel
         void FireProjectile()
         {
             // Facing is refreshed before each shot, so a direction changed at runtime turns the
-            // sprite and moves the fire point before the origin is read.
+            // sprite and moves the fire point before the fire position is read.
             UpdateFacing();
             if (projectilePrefab == null)
             {
@@ -107,9 +107,9 @@ namespace EldaVel
                 return;
             }
 
-            Vector3 origin = firePoint != null ? firePoint.position : transform.position;
+            Vector3 firePosition = firePoint != null ? firePoint.position : transform.position;
             var rotation = projectilePrefab.RotationForDirection(direction);
-            var shot = Instantiate(projectilePrefab, origin, rotation);
+            var shot = Instantiate(projectilePrefab, firePosition, rotation);
             // Normalizing means the direction's length never changes speed; a zero direction
             // normalizes to zero and gives a stationary shot.
             Vector2 velocity = direction.normalized * projectileSpeed;
@@ -119,10 +119,10 @@ namespace EldaVel
 
         void OnDrawGizmosSelected()
         {
-            Vector3 origin = firePoint != null ? firePoint.position : transform.position;
+            Vector3 firePosition = firePoint != null ? firePoint.position : transform.position;
             Gizmos.color = Color.red;
-            Gizmos.DrawLine(origin, origin + (Vector3)direction.normalized * 2f);
-            Gizmos.DrawWireSphere(origin, 0.15f);
+            Gizmos.DrawLine(firePosition, firePosition + (Vector3)direction.normalized * 2f);
+            Gizmos.DrawWireSphere(firePosition, 0.15f);
         }
     }
 }
